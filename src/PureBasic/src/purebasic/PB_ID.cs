@@ -4,8 +4,8 @@ namespace PureBasic
 {
 	public class PB_ID
 	{
-		private ArrayList ObjectsArea;
-		private ArrayList ObjectsArea_PBAny;
+		internal ArrayList ObjectsArea;
+		internal ArrayList ObjectsArea_PBAny;
 
 		public PB_ID()
 		{

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using PB;
+using PureBasic;
 using System.Windows.Forms;
 namespace PB
 {
