@@ -9,6 +9,7 @@ using System.Collections;
 using System.Globalization;
 using System.Windows.Forms;
 using System.Diagnostics;
+using PureBasic;
 
 
 class Module
@@ -144,6 +145,131 @@ class Module
     SetGadgetText(3, Str(v_Opt_Statistic_Modify));
 
     return 0;
+  }
+
+  [STAThread]
+  public static int Main()
+  {
+    string v_SourceAsmFile;
+    string v_Parameters;
+    int v_Program;
+    int v_ExitCode;
+    int i;
+
+    InitGadget();
+    InitWindow();
+    InitFile();
+    InitProcess();
+    gll_Org_Asm = new PB_LL();
+    gll_Org_Asm.list = new ArrayList();
+    gll_Org_Asm.ll_type = "";
+    gll_Org_Asm.ce = -1;
+    gll_Opt_PUSHPOPRemove_EspModify = new PB_LL();
+    gll_Opt_PUSHPOPRemove_EspModify.list = new ArrayList();
+    gll_Opt_PUSHPOPRemove_EspModify.ll_type = 0;
+    gll_Opt_PUSHPOPRemove_EspModify.ce = -1;
+
+    v_SourceAsmFile = ProgramParameter(0);
+
+    v_LoadfromIni = OpenPreferences("PureBasic.ini");
+    v_LogFile = ReadPreferenceString("LogFile", "");
+    if (v_LogFile == "") v_LogFile = null;
+    // EndIf
+    v_FasmExe = ReadPreferenceString("FasmExe", "");
+    if (v_FasmExe == "") v_FasmExe = null;
+    // EndIf
+    v_Optimize = ReadPreferenceLong("Optimize", 1);
+    v_ShowProgressbar = ReadPreferenceLong("ShowProgressbar", 1);
+    v_OverwriteLog = ReadPreferenceLong("OverwriteLog", 0);
+    v_DestinationAsmFile = ReadPreferenceString("DestinationAsmFile", "");
+    if (v_DestinationAsmFile == "") v_DestinationAsmFile = v_SourceAsmFile;
+    // EndIf
+    ClosePreferences();
+
+    v_StartTime = ElapsedMilliseconds();
+
+    // Procedure3-5 write their counts also when the window is hidden
+    OpenWindow(0, 0, 0, 460, 250, "Optimizing '" + v_SourceAsmFile + "'", 1);
+    if (v_ShowProgressbar == 0) HideWindow(0, 1);
+    // EndIf
+    CreateGadgetList(WindowID(0));
+    ProgressBarGadget(0, 10, 10, 440, 20, 0, 100);
+    TextGadget(1, 10, 40, 440, 140, "", 0x20000);
+    TextGadget(5, 10, 190, 80, 20, "Deleted:");
+    TextGadget(2, 90, 190, 60, 20, "0");
+    TextGadget(6, 160, 190, 80, 20, "Modified:");
+    TextGadget(3, 240, 190, 60, 20, "0");
+    TextGadget(7, 310, 190, 80, 20, "Added:");
+    TextGadget(4, 390, 190, 60, 20, "0");
+
+    v_ExitCode = 1;
+    if (ReadFile(0, v_SourceAsmFile) != 0)
+    {
+      // Do
+      while (Eof(0) == 0)
+      {
+        AddElement(gll_Org_Asm);
+        gll_Org_Asm.list[gll_Org_Asm.ce] = ReadString(0);
+      }
+      // Loop
+      CloseFile(0);
+
+      if (v_Optimize != 0)
+      {
+        ResetList(gll_Org_Asm);
+        // Do
+        while (ListIndex(gll_Org_Asm) < CountList(gll_Org_Asm) - 1)
+        {
+          NextElement(gll_Org_Asm);
+          Procedure1((ListIndex(gll_Org_Asm) + 1) * 100 / CountList(gll_Org_Asm));
+        }
+        // Loop
+      }
+      // EndIf
+
+      CreateFile(0, v_DestinationAsmFile);
+      for (i = 0; i < CountList(gll_Org_Asm); i++)
+      {
+        SelectElement(gll_Org_Asm, i);
+        WriteStringN(0, (string) gll_Org_Asm.list[gll_Org_Asm.ce]);
+      }
+      // Next
+      CloseFile(0);
+      Procedure2("Deleted: " + Str(v_Opt_Statistic_Delete) + ", modified: " + Str(v_Opt_Statistic_Modify) + ", added: " + Str(v_Opt_Statistic_Add) + ", in " + Str(ElapsedMilliseconds() - v_StartTime) + " ms");
+
+      v_ExitCode = 0;
+      if (v_FasmExe != null)
+      {
+        v_Parameters = Chr(34) + v_DestinationAsmFile + Chr(34);
+        for (i = 1; i < CountProgramParameters(); i++)
+        {
+          v_Parameters = v_Parameters + " " + Chr(34) + ProgramParameter(i) + Chr(34);
+        }
+        // Next
+        v_Program = RunProgram(v_FasmExe, v_Parameters, "", 1);
+        if (v_Program != 0)
+        {
+          v_ExitCode = ProgramExitCode(v_Program);
+          Procedure2("'" + v_FasmExe + "' ended with exit code " + Str(v_ExitCode));
+        } else
+        {
+          Procedure2("Can't start '" + v_FasmExe + "'");
+          v_ExitCode = 1;
+        }
+        // EndIf
+      }
+      // EndIf
+    } else
+    {
+      Procedure2("Can't read '" + v_SourceAsmFile + "'");
+    }
+    // EndIf
+
+    CloseWindow(0);
+    if (v_File_Log != 0) CloseFile(v_File_Log);
+    // EndIf
+
+    return v_ExitCode;
   }
 
 
@@ -283,7 +409,7 @@ class Module
   }
   public static string StringField(string text, int index, string seperator)
   {
-    try { return text.Split(seperator.Substring(0, 1).ToCharArray(), StringSplitOptions.RemoveEmptyEntries)[index - 1]; }
+    try { return text.Split(seperator.Substring(0, 1).ToCharArray())[index - 1]; }
     catch (Exception) { };
     return "";
   }
@@ -796,7 +922,9 @@ class Module
   }
   public static int ReadFile(int FileID, string FileName)
   {
-    return _PB_File_ID.Add(FileID, File.Open(FileName, FileMode.Open, FileAccess.Read));
+    try { return _PB_File_ID.Add(FileID, File.Open(FileName, FileMode.Open, FileAccess.Read)); }
+    catch (Exception) { }
+    return 0;
   }
   public static int Eof(int FileID)
   {
