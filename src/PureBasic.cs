@@ -152,6 +152,13 @@ class Module
   {
     string v_SourceAsmFile;
     string v_Parameters;
+    string v_Code;
+    string v_Opcode;
+    string v_Operand;
+    string v_String;
+    string v_Number;
+    int v_Line;
+    int v_Pos;
     int v_Program;
     int v_ExitCode;
     int i;
@@ -222,6 +229,95 @@ class Module
         {
           NextElement(gll_Org_Asm);
           Procedure1((ListIndex(gll_Org_Asm) + 1) * 100 / CountList(gll_Org_Asm));
+          v_Code = Trim(Procedure0((string) gll_Org_Asm.list[gll_Org_Asm.ce]));
+          if (v_Code != "")
+          {
+            v_Line = ListIndex(gll_Org_Asm);
+            v_Opcode = UCase(StringField(v_Code, 1, " "));
+            v_Operand = Trim(Mid(v_Code, Len(v_Opcode) + 1, Len(v_Code)));
+
+            // JMP removal
+            if (v_Opt_JMPRemove != 0)
+            {
+              if (v_Code == v_Opt_JMPRemove_Label + ":")
+              {
+                SelectElement(gll_Org_Asm, v_Opt_JMPRemove - 1);
+                Procedure3();
+                v_Line = v_Line - 1;
+                SelectElement(gll_Org_Asm, v_Line);
+              }
+              // EndIf
+              v_Opt_JMPRemove = 0;
+            }
+            // EndIf
+            if (v_Opcode == "JMP")
+            {
+              v_Opt_JMPRemove = v_Line + 1;
+              v_Opt_JMPRemove_Label = v_Operand;
+            }
+            // EndIf
+
+            // PUSH/POP removal
+            if (v_Opt_PUSHPOPRemove != 0)
+            {
+              v_Opt_PUSHPOPRemove_Continue = 0;
+              if (v_Opcode == "POP" && UCase(v_Operand) == v_Opt_PUSHPOPRemove_Register && v_Opt_PUSHPOPRemove_RegisterChange == 0)
+              {
+                for (i = 0; i < CountList(gll_Opt_PUSHPOPRemove_EspModify); i++)
+                {
+                  SelectElement(gll_Opt_PUSHPOPRemove_EspModify, i);
+                  SelectElement(gll_Org_Asm, (int) gll_Opt_PUSHPOPRemove_EspModify.list[gll_Opt_PUSHPOPRemove_EspModify.ce]);
+                  v_String = (string) gll_Org_Asm.list[gll_Org_Asm.ce];
+                  v_Pos = FindString(UCase(Procedure0(v_String)), "ESP", 1);
+                  v_Number = StringField(Mid(v_String, v_Pos + 3, Len(v_String)), 1, "]");
+                  if (Val(v_Number) > 4) v_Operand = "+" + Str(Val(v_Number) - 4); else v_Operand = "";
+                  // EndIf
+                  Procedure5(Left(v_String, v_Pos + 2) + v_Operand + Mid(v_String, v_Pos + 3 + Len(v_Number), Len(v_String)));
+                }
+                // Next
+                SelectElement(gll_Org_Asm, v_Line);
+                Procedure3();
+                SelectElement(gll_Org_Asm, v_Opt_PUSHPOPRemove_StartLine);
+                Procedure3();
+                v_Line = v_Line - 2;
+                SelectElement(gll_Org_Asm, v_Line);
+              } else if (v_Opcode == "MOV")
+              {
+                v_String = UCase(Trim(StringField(v_Operand, 1, ",")));
+                if (v_String == v_Opt_PUSHPOPRemove_Register || v_String == Right(v_Opt_PUSHPOPRemove_Register, 2) || (Right(v_Opt_PUSHPOPRemove_Register, 1) == "X" && (v_String == Mid(v_Opt_PUSHPOPRemove_Register, 2, 1) + "L" || v_String == Mid(v_Opt_PUSHPOPRemove_Register, 2, 1) + "H")))
+                {
+                  v_Opt_PUSHPOPRemove_RegisterChange = 1;
+                } else
+                {
+                  v_Pos = FindString(UCase(v_Code), "ESP", 1);
+                  v_Number = StringField(Mid(UCase(v_Code), v_Pos + 3, Len(v_Code)), 1, "]");
+                  if (v_Pos == 0) v_Opt_PUSHPOPRemove_Continue = 1; else if ("+" + Str(Val(v_Number)) == v_Number && Val(v_Number) >= 4 && FindString(UCase(v_Code), "ESP", v_Pos + 1) == 0)
+                  {
+                    AddElement(gll_Opt_PUSHPOPRemove_EspModify);
+                    gll_Opt_PUSHPOPRemove_EspModify.list[gll_Opt_PUSHPOPRemove_EspModify.ce] = v_Line;
+                    v_Opt_PUSHPOPRemove_Continue = 1;
+                  }
+                  // EndIf
+                }
+                // EndIf
+              }
+              // EndIf
+              if (v_Opt_PUSHPOPRemove_Continue == 0 || v_Opt_PUSHPOPRemove_RegisterChange != 0) v_Opt_PUSHPOPRemove = 0;
+              // EndIf
+            }
+            // EndIf
+            if (v_Opcode == "PUSH" && Len(v_Operand) == 3 && FindString(" EAX EBX ECX EDX ESI EDI EBP ", " " + UCase(v_Operand) + " ", 1) != 0)
+            {
+              v_Opt_PUSHPOPRemove = 1;
+              v_Opt_PUSHPOPRemove_Register = UCase(v_Operand);
+              v_Opt_PUSHPOPRemove_StartLine = v_Line;
+              ClearList(gll_Opt_PUSHPOPRemove_EspModify);
+              v_Opt_PUSHPOPRemove_Continue = 1;
+              v_Opt_PUSHPOPRemove_RegisterChange = 0;
+            }
+            // EndIf
+          }
+          // EndIf
         }
         // Loop
       }

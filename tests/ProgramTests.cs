@@ -35,11 +35,12 @@ public class ProgramTests
     int code = Run("LogFile=log.txt\nFasmExe=" + Fasm + "\nDestinationAsmFile=out.asm\n",
                    "  MOV   eax,1 ; a = 1\n  JMP   _EndIf2\n; EndIf\n_EndIf2:\n  RET\n", "source.asm -s 1", out folder, out output);
     Assert.Equal(0, code);
-    Assert.Equal(new[] { "  MOV   eax,1 ; a = 1", "  JMP   _EndIf2", "; EndIf", "_EndIf2:", "  RET" }, File.ReadAllLines(Path.Combine(folder, "out.asm")));
-    Assert.Contains("out.asm: 5 lines", output);
+    Assert.Equal(new[] { "  MOV   eax,1 ; a = 1", "; EndIf", "_EndIf2:", "  RET" }, File.ReadAllLines(Path.Combine(folder, "out.asm")));
+    Assert.Contains("out.asm: 4 lines", output);
     string[] log = File.ReadAllLines(Path.Combine(folder, "log.txt"));
-    Assert.StartsWith("Deleted: 0, modified: 0, added: 0, in ", log[0]);
-    Assert.Equal("'" + Fasm + "' ended with exit code 0", log[1]);
+    Assert.Equal("Deleting '  JMP   _EndIf2'", log[0]);
+    Assert.StartsWith("Deleted: 1, modified: 0, added: 0, in ", log[1]);
+    Assert.Equal("'" + Fasm + "' ended with exit code 0", log[2]);
   }
 
   [Fact]
@@ -118,5 +119,28 @@ public class ProgramTests
     Assert.Equal("1", Module.GetGadgetText(3));
     Assert.Equal("1", Module.GetGadgetText(4));
     Module.CloseWindow(0);
+  }
+
+  [Fact]
+  public void JmpRemoval()
+  {
+    string folder, output;
+    Run("ShowProgressbar=0\nDestinationAsmFile=out.asm\n",
+        "  JMP   _EndIf2\n; EndIf\n_EndIf2:\n  JMP   l_a\n  MOV   eax,1\nl_a:\n  JMP   l_b\n  jmp   l_c ; again\nl_c:\n", "source.asm", out folder, out output);
+    Assert.Equal(new[] { "; EndIf", "_EndIf2:", "  JMP   l_a", "  MOV   eax,1", "l_a:", "  JMP   l_b", "l_c:" },
+                 File.ReadAllLines(Path.Combine(folder, "out.asm")));
+  }
+
+  [Fact]
+  public void PushPopRemoval()
+  {
+    string folder, output;
+    Run("ShowProgressbar=1\nLogFile=log.txt\nDestinationAsmFile=out.asm\n",
+        "  PUSH  eax\n  MOV   ebx,dword [esp+8]\n; comment\n  mov   ecx,dword [ESP+4]\n  MOV   dword [v_x],ebx\n  POP   eax\n" +
+        "  PUSH  ebx\n  MOV   bl,1\n  POP   ebx\n  PUSH  ecx\n  MOV   eax,dword [esp]\n  POP   ecx\n  PUSH  edx\n  CALL  _f\n  POP   edx\n", "source.asm", out folder, out output);
+    Assert.Equal(new[] { "  MOV   ebx,dword [esp+4]", "; comment", "  mov   ecx,dword [ESP]", "  MOV   dword [v_x],ebx",
+                         "  PUSH  ebx", "  MOV   bl,1", "  POP   ebx", "  PUSH  ecx", "  MOV   eax,dword [esp]", "  POP   ecx", "  PUSH  edx", "  CALL  _f", "  POP   edx" },
+                 File.ReadAllLines(Path.Combine(folder, "out.asm")));
+    Assert.StartsWith("Deleted: 2, modified: 2, added: 0", File.ReadAllLines(Path.Combine(folder, "log.txt"))[4]);
   }
 }
