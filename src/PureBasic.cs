@@ -660,12 +660,12 @@ class Module
   }
   public static int GetGadgetColor(int GadgetID, int colortype)
   {
-    if (colortype == 1) return ((Control) _PB_Gadget_ID.Get(GadgetID)).ForeColor.ToArgb() & 16777215;
-    if (colortype == 2) return ((Control) _PB_Gadget_ID.Get(GadgetID)).BackColor.ToArgb() & 16777215;
+    if (colortype == 1) return ColorTranslator.ToWin32(((Control) _PB_Gadget_ID.Get(GadgetID)).ForeColor);
+    if (colortype == 2) return ColorTranslator.ToWin32(((Control) _PB_Gadget_ID.Get(GadgetID)).BackColor);
     if (colortype == 3) { }
-    if (colortype == 4) return ((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TitleForeColor.ToArgb() & 16777215;
-    if (colortype == 5) return ((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TitleBackColor.ToArgb() & 16777215;
-    if (colortype == 6) return ((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TrailingForeColor.ToArgb() & 16777215;
+    if (colortype == 4) return ColorTranslator.ToWin32(((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TitleForeColor);
+    if (colortype == 5) return ColorTranslator.ToWin32(((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TitleBackColor);
+    if (colortype == 6) return ColorTranslator.ToWin32(((MonthCalendar) _PB_Gadget_ID.Get(GadgetID)).TrailingForeColor);
 
     return 0;
   }
@@ -713,7 +713,7 @@ class Module
     GadgetObject.TextChanged += new EventHandler(_PB_GadgetList_CurrentWindow._PBGadget_TextChanged);
     GadgetObject.Left = x;
     GadgetObject.Top = y;
-    ((TabControl) GadgetObject).ClientSize = new Size(width, height);
+    GadgetObject.ClientSize = new Size(width, height);
     ((Control) _PB_GadgetList_GadgetLists[_PB_GadgetList_GadgetLists.Count - 1]).Controls.Add(GadgetObject);
     return _PB_Gadget_ID.Add(GadgetID, GadgetObject);
   }
@@ -890,7 +890,7 @@ class Module
     catch (System.Exception) { }
     if ((flag & 1) != 0)
     {
-      Size bound = f.MaximumSize;
+      Size bound = Screen.PrimaryScreen.WorkingArea.Size;
       f.SetDesktopLocation((bound.Width - width) / 2, (bound.Height - height) / 2);
     }
     f.Show();
@@ -1133,6 +1133,8 @@ class Module
   {
     if (_PB_CurrentPreference != null)
     {
+      string v = ReadPreferenceString(ValueName, null);
+      if (v != null) defaultval = long.Parse(v);
     }
     return defaultval;
   }
@@ -1140,6 +1142,8 @@ class Module
   {
     if (_PB_CurrentPreference != null)
     {
+      string v = ReadPreferenceString(ValueName, null);
+      if (v != null) defaultval = float.Parse(v, CultureInfo.CreateSpecificCulture("en-us"));
     }
     return defaultval;
   }
@@ -1147,6 +1151,8 @@ class Module
   {
     if (_PB_CurrentPreference != null)
     {
+      string v = ReadPreferenceString(ValueName, null);
+      if (v != null) defaultval = double.Parse(v, CultureInfo.CreateSpecificCulture("en-us"));
     }
     return defaultval;
   }

@@ -20,6 +20,7 @@ namespace PureBasic
 		public PB_Form(int x, int y, int width, int height, string title)
 		{
 			Text = title;
+			StartPosition = FormStartPosition.Manual;
 			Left = x;
 			Top = y;
             ClientSize = new System.Drawing.Size(width, height);
