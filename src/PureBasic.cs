@@ -1086,7 +1086,7 @@ class Module
   {
     try
     {
-      _PB_CurrentPreference = File.Open(Filename, FileMode.Open);
+      _PB_CurrentPreference = File.Open(Filename, FileMode.Open, FileAccess.Read);
     }
     catch (FileNotFoundException) { return 0; }
     return 1;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
@@ -202,6 +203,20 @@ public class RuntimeTests
     Assert.Equal(2.25, Module.ReadPreferenceDouble("d", 0));
     Assert.Equal(3, Module.ReadPreferenceLong("missing", 3));
     Module.ClosePreferences();
+    // a settings file that can't be written (immutable even for root) still opens for reading
+    Process chattr = Process.Start("chattr", "+i \"" + name + "\"");
+    chattr.WaitForExit();
+    Assert.Equal(0, chattr.ExitCode);
+    try
+    {
+      Assert.Equal(1, Module.OpenPreferences(name));
+      Assert.Equal(12, Module.ReadPreferenceLong("l", 0));
+    }
+    finally
+    {
+      Module.ClosePreferences();
+      Process.Start("chattr", "-i \"" + name + "\"").WaitForExit();
+    }
     Assert.Equal(0, Module.OpenPreferences(name + ".missing"));
     Assert.Equal(4.5, Module.ReadPreferenceDouble("d", 4.5));
   }
