@@ -93,52 +93,46 @@ public class PB_ID_Enum
 
     private int i;
 
-    public PB_ID_Enum(PB_ID PB_IDParameter)
+    public PB_ID_Enum(PB_ID IDClass)
     {
-        this.IDClass = PB_IDParameter;
-        this.i = -PB_IDParameter.ObjectsArea_PBAny.Count;
+        this.IDClass = IDClass;
+        this.i = -IDClass.ObjectsArea_PBAny.Count;
     }
 
     // Functions:
     public int GetID()
     {
-        int num;
         if (this.i >= 0)
         {
-            num = this.i + 1;
+            return this.i + 1;
         }
         else
         {
-            num = this.i;
+            return this.i;
         }
-        return num;
     }
 
     public object Get()
     {
-        object result2;
         while (this.i < 0)
         {
-            object tempResult66 = this.IDClass.ObjectsArea_PBAny[-this.i - 1];
-            if (tempResult66 != null)
+            object result = this.IDClass.ObjectsArea_PBAny[-this.i - 1];
+            if (result != null)
             {
-                result2 = tempResult66;
-                return result2;
+                return result;
             }
             this.i++;
         }
         while (this.i < this.IDClass.ObjectsArea.Count)
         {
-            object tempResult64 = this.IDClass.ObjectsArea[this.i];
-            if (tempResult64 != null)
+            object result = this.IDClass.ObjectsArea[this.i];
+            if (result != null)
             {
-                result2 = tempResult64;
-                return result2;
+                return result;
             }
             this.i++;
         }
-        result2 = null;
-        return result2;
+        return null;
     }
 
     public void Next()
