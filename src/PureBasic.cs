@@ -57,11 +57,7 @@ class Module
 
   public static string Procedure0(string p_string)
   {
-    string ret_string;
-
-    ret_string = StringField( p_string, 1, ";" );
-
-    return ret_string;
+    return StringField( p_string, 1, ";" );
   }
 
   public static int Procedure1(int p_state)
@@ -483,10 +479,9 @@ class Module
   public static string Right(string text, int len)
   {
     if (text == null) return "";
-    string temp = text;
     int pos = text.Length - len;
     if (pos <= 0) return text;
-    return temp.Substring(pos);
+    return text.Substring(pos);
   }
   public static string RSet(string text, int Length)
   {
@@ -955,7 +950,7 @@ class Module
   }
   public static Graphics WindowOutput(int ID)
   {
-    return ((Control) (PB_Form) _PB_Window_ID.Get(ID)).CreateGraphics();
+    return ((PB_Form) _PB_Window_ID.Get(ID)).CreateGraphics();
   }
   public static int EventGadget()
   {
@@ -984,11 +979,11 @@ class Module
   }
   public static int WindowHeight(int WindowID)
   {
-    return ((Control) (PB_Form) _PB_Window_ID.Get(WindowID)).ClientSize.Height;
+    return ((PB_Form) _PB_Window_ID.Get(WindowID)).ClientSize.Height;
   }
   public static int WindowWidth(int WindowID)
   {
-    return ((Control) (PB_Form) _PB_Window_ID.Get(WindowID)).ClientSize.Width;
+    return ((PB_Form) _PB_Window_ID.Get(WindowID)).ClientSize.Width;
   }
   public static int WindowX(int WindowID)
   {
@@ -1052,11 +1047,10 @@ class Module
     StringBuilder s = new StringBuilder();
     // auf Zeilenende bzw. auf EOF prüfen
     while (true) {
-      StringBuilder string0 = s;
       int v = f.ReadByte();
       if ((v == 0) || (v == 10) || (v == 13)) { break; }
-     else if (v == -1) { return s.ToString(); }
-  else  { string0.Append(Convert.ToChar(v)); }
+      else if (v == -1) { return s.ToString(); }
+      else { s.Append(Convert.ToChar(v)); }
     }
     // der File-Pointer steht schon am nächsten Zeichen
     int i = 0;

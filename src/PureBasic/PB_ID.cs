@@ -27,7 +27,7 @@ namespace PureBasic
 				return ~ObjectsArea_PBAny.Add(ID_Object);
 			} else
 			{
-				while ((ObjectsArea.Count <= ID))
+				while (ObjectsArea.Count <= ID)
 				{
 					ObjectsArea.Add(null);
 				}
